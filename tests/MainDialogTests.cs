@@ -1,0 +1,62 @@
+using Eto.Forms;
+using System.Linq;
+using Xunit;
+
+namespace SerialConnection.Tests
+{
+    public class MainDialogTests
+    {
+        /// <summary>
+        /// The dialog as the program shows it: Eto clicks only a visible button.
+        /// </summary>
+        public static MainDialog Show(OSType oSType)
+        {
+            MainDialog dialog = new MainDialog(oSType);
+            dialog.Show();
+            Application.Instance.RunIteration();
+            return dialog;
+        }
+
+        public static T[] Find<T>(MainDialog dialog) where T : Control
+        {
+            return dialog.Children.OfType<T>().ToArray();
+        }
+
+        [Fact]
+        public void StartShowsTheDialogWithItsControls()
+        {
+            UiThread.Run(() =>
+            {
+                MainDialog dialog = Show(OSType.Linux);
+
+                Assert.Equal("GARREVIK IAP", dialog.Title);
+                Assert.Equal(new[] { "Open", "Refresh", "Flash", "Close" }, Find<Button>(dialog).Select(b => b.Text));
+                Assert.Single(Find<TextBox>(dialog));
+                Assert.Single(Find<ComboBox>(dialog));
+                ProgressBar bar = Assert.Single(Find<ProgressBar>(dialog));
+                Assert.Equal(0, bar.MinValue);
+                Assert.Equal(100, bar.MaxValue);
+                string[] labels = Find<Label>(dialog).Select(l => l.Text).ToArray();
+                Assert.Equal(new[] { "Firmware Path", "COM Port", "" }, labels.Take(3));
+                Assert.StartsWith("!!!WARNING!!!", labels[3]);
+
+                dialog.Close();
+            });
+        }
+
+        [Fact]
+        public void FlashWithEmptyPathReportsAndStartsNoDownload()
+        {
+            UiThread.Run(() =>
+            {
+                MainDialog dialog = Show(OSType.Linux);
+                Find<Button>(dialog)[2].PerformClick();
+                Application.Instance.RunIteration();
+
+                Assert.Equal("Error: can't load hex file.", Find<Label>(dialog)[2].Text);
+                Assert.True(Find<Button>(dialog)[2].Enabled);
+                dialog.Close();
+            });
+        }
+    }
+}
