@@ -139,9 +139,9 @@ namespace SerialConnection
             portCombo.Items.Clear();
             foreach (var p in myPorts)
             {
-                // Only Windows and MacOS add ports; on Linux, FreeBSD, Android and iOS the list
-                // stays empty, so Flash gets an empty port name.
-                if (oSType == OSType.Windows)
+                // Windows and Linux list every port and MacOS its serial ones; on FreeBSD, Android
+                // and iOS the list stays empty, so Flash gets an empty port name.
+                if (oSType == OSType.Windows || oSType == OSType.Linux)
                 {
                     portCombo.Items.Add(p);
                 }

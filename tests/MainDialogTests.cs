@@ -1,4 +1,5 @@
 using Eto.Forms;
+using System.IO.Ports;
 using System.Linq;
 using Xunit;
 
@@ -55,6 +56,26 @@ namespace SerialConnection.Tests
 
                 Assert.Equal("Error: can't load hex file.", Find<Label>(dialog)[2].Text);
                 Assert.True(Find<Button>(dialog)[2].Enabled);
+                dialog.Close();
+            });
+        }
+
+        [Theory]
+        [InlineData(OSType.Linux)]
+        [InlineData(OSType.Windows)]
+        [InlineData(OSType.MacOS)]
+        public void RefreshListsEachPortOfTheSystemOnce(OSType oSType)
+        {
+            UiThread.Run(() =>
+            {
+                MainDialog dialog = Show(oSType);
+                Find<Button>(dialog)[1].PerformClick();
+
+                string[] expected = SerialPort.GetPortNames().Where(p => oSType != OSType.MacOS || p.Contains("serial")).ToArray();
+                ComboBox combo = Assert.Single(Find<ComboBox>(dialog));
+                Assert.Equal(expected, combo.Items.Select(i => i.Text));
+                Assert.Equal(expected.Length > 0 ? 0 : -1, combo.SelectedIndex);
+                Assert.Equal(expected.Length > 0 ? expected[0] : "", combo.Text);
                 dialog.Close();
             });
         }
