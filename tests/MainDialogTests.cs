@@ -1,4 +1,6 @@
 using Eto.Forms;
+using System;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using Xunit;
@@ -78,6 +80,34 @@ namespace SerialConnection.Tests
                 Assert.Equal(expected.Length > 0 ? expected[0] : "", combo.Text);
                 dialog.Close();
             });
+        }
+
+        /// <summary>
+        /// Runs under stubs/board: its bootloader writes what it took to BOARD_FLASH.
+        /// </summary>
+        [Fact]
+        public void FlashWritesTheFirmwareToTheBoard()
+        {
+            byte[] firmware = Enumerable.Range(0, 1300).Select(i => (byte)(i * 7 + i / 256)).ToArray();
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, firmware);
+            string flash = Environment.GetEnvironmentVariable("BOARD_FLASH");
+            File.Delete(flash);
+
+            UiThread.Run(() =>
+            {
+                MainDialog dialog = Show(OSType.Linux);
+                Find<TextBox>(dialog)[0].Text = path;
+                ComboBox combo = Find<ComboBox>(dialog)[0];
+                combo.SelectedIndex = combo.Items.Select(i => i.Text).ToList().IndexOf("/dev/ttyUSB0");
+                Find<Button>(dialog)[2].PerformClick();
+                Application.Instance.RunIteration();
+
+                Assert.Equal("Updated successfully!", Find<Label>(dialog)[2].Text);
+                Assert.Equal(100, Find<ProgressBar>(dialog)[0].Value);
+                dialog.Close();
+            });
+            Assert.Equal(firmware.Concat(Enumerable.Repeat((byte)0xFF, 236)), File.ReadAllBytes(flash));
         }
     }
 }
