@@ -41,6 +41,7 @@ namespace SerialConnection
         public STM32Downloader(SerialPort mSerial)
         {
             this.mSerial = mSerial;
+            this.mSerial.DataReceived += mSerial_DataReceived;
 
             inPacket = new Packet();
             inPacket.DataReceived += InPacket_DataReceived;
@@ -299,8 +300,6 @@ namespace SerialConnection
             Application.Instance.RunIteration();
             Thread.Sleep(200);
 
-            mState = STM32Status.Flash;
-
             // Pages go out raw, without the two start bytes; each must be acknowledged before the
             // next one is sent.
             while (currentPacket < totalPackets && mState != STM32Status.Error)
@@ -318,6 +317,7 @@ namespace SerialConnection
                     packet[i] = 0xff;
                 }
 
+                mState = STM32Status.Flash;
                 mSerial.Write(packet, 0, PAGE_SIZE);
 
 
@@ -439,7 +439,7 @@ namespace SerialConnection
         private void mSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // The mutex keeps this handler and ReadSerial from feeding the parser at the same
-            // time; only ReadSerial is called by the code shown.
+            // time.
             mut.WaitOne();
             mBytesToRead = mSerial.BytesToRead;
             mBuffer = new byte[mBytesToRead];
