@@ -31,7 +31,7 @@ namespace SerialConnection.Tests
         public void PortWhereNothingAnswersFailsAfterTheWait()
         {
             string port = Path.Combine(Path.GetTempPath(), "silent-line");
-            using (Process line = Process.Start("socat", "pty,link=" + port + ",raw,echo=0 EXEC:'sleep 60'"))
+            using (Process line = Process.Start("socat", "-u pty,link=" + port + ",raw,echo=0 OPEN:/dev/null"))
             {
                 while (!File.Exists(port))
                 {
