@@ -165,8 +165,8 @@ namespace SerialConnection
 
         public void FlashClick(object s, EventArgs e)
         {
-            // Only an empty path is caught here; a missing or unreadable file throws when
-            // DownloadSTM32 opens it.
+            // An empty path is caught here; a missing or unreadable file throws when
+            // DownloadSTM32 opens it, and is reported the same way.
             if (!string.IsNullOrEmpty(fPathTextbox.Text))
             {
                 // Download runs on the UI thread and pumps events itself, so the button is
@@ -176,9 +176,17 @@ namespace SerialConnection
                 progressBar.Value = 0;
                 mesLabel.Text = "Begin to flash";
 
-                DownloadSTM32(portCombo.Text);
+                try
+                {
+                    DownloadSTM32(portCombo.Text);
+                }
+                catch (Exception)
+                {
+                    OnMesChanged("Error: can't load hex file.");
+                }
 
-                // Runs after Download returns, whether it succeeded or failed.
+                // Runs after Download returns, whether it succeeded or failed, and after a file that
+                // could not be loaded.
                 flashButton.Enabled = true;
             }
             else
@@ -221,7 +229,7 @@ namespace SerialConnection
 
             progressBar.Value = 0;
 
-            fs = new FileStream(fPathTextbox.Text, FileMode.Open);
+            fs = new FileStream(fPathTextbox.Text, FileMode.Open, FileAccess.Read);
             bReader = new BinaryReader(fs);
 
             // The buffer is sized from the length taken before opening, so a file that grows

@@ -177,160 +177,184 @@ namespace SerialConnection
                 return false;
             }
 
-            //reset and enter bootloader
-            mTimer.Start();
-            // Each wait pumps the Eto UI, so the window keeps repainting while this runs on the UI
-            // thread.
-            while (mState == STM32Status.Lost)
+            try
             {
-                Application.Instance.RunIteration();
-
-                ReadSerial();
-
-                Thread.Sleep(10);
-            }
-            mTimer.Stop();
-
-            if (mState == STM32Status.Error)
-            {
-                if (ErrorMesChanged != null)
+                //reset and enter bootloader
+                mTimer.Start();
+                // Each wait pumps the Eto UI, so the window keeps repainting while this runs on the UI
+                // thread.
+                while (mState == STM32Status.Lost)
                 {
-                    ErrorMesChanged("Can't connect to bootloader");
+                    Application.Instance.RunIteration();
+
+                    ReadSerial();
+
+                    Thread.Sleep(10);
                 }
-                CloseSerialPort();
-                return false;
-            }
+                mTimer.Stop();
 
-            if (EventDownloadMesage != null)
-            {
-                EventDownloadMesage("bootloader found");
-            }
+                if (mState == STM32Status.Error)
+                {
+                    if (ErrorMesChanged != null)
+                    {
+                        ErrorMesChanged("Can't connect to bootloader");
+                    }
+                    CloseSerialPort();
+                    return false;
+                }
 
-            Application.Instance.RunIteration();
-            Thread.Sleep(50);
+                if (EventDownloadMesage != null)
+                {
+                    EventDownloadMesage("bootloader found");
+                }
 
-            //connect
-            mState = STM32Status.Connecting;
-            SendShakeHand();
-            mTimer.Start();
-            while (mState == STM32Status.Connecting)
-            {
                 Application.Instance.RunIteration();
-
-                ReadSerial();
-
                 Thread.Sleep(50);
-            }
-            mTimer.Stop();
 
-            if (mState == STM32Status.Error)
-            {
-                if (ErrorMesChanged != null)
+                //connect
+                mState = STM32Status.Connecting;
+                SendShakeHand();
+                mTimer.Start();
+                while (mState == STM32Status.Connecting)
                 {
-                    ErrorMesChanged("Can't connect to bootloader");
+                    Application.Instance.RunIteration();
+
+                    ReadSerial();
+
+                    Thread.Sleep(50);
                 }
-                CloseSerialPort();
-                return false;
-            }
+                mTimer.Stop();
 
-            if (EventDownloadMesage != null)
-            {
-                EventDownloadMesage("bootloader connected");
-            }
+                if (mState == STM32Status.Error)
+                {
+                    if (ErrorMesChanged != null)
+                    {
+                        ErrorMesChanged("Can't connect to bootloader");
+                    }
+                    CloseSerialPort();
+                    return false;
+                }
 
-            Application.Instance.RunIteration();
-            Thread.Sleep(200);
+                if (EventDownloadMesage != null)
+                {
+                    EventDownloadMesage("bootloader connected");
+                }
 
-            // About 400 ms of reading drains leftover bytes before the erase, so a stale reply
-            // cannot finish the erase wait early.
-            for (int i = 0; i < 20; i++)
-            {
-                ReadSerial();
-                Thread.Sleep(20);
-            }
-
-            mState = STM32Status.Erase;
-
-            SendEraseFlash();
-
-            if (EventDownloadMesage != null)
-            {
-                EventDownloadMesage("Erasing flash");
-            }
-
-            ReadSerial();
-            Thread.Sleep(100);
-
-            mTimer.Start();
-            while (mState == STM32Status.Erase)
-            {
                 Application.Instance.RunIteration();
+                Thread.Sleep(200);
+
+                // About 400 ms of reading drains leftover bytes before the erase, so a stale reply
+                // cannot finish the erase wait early.
+                for (int i = 0; i < 20; i++)
+                {
+                    ReadSerial();
+                    Thread.Sleep(20);
+                }
+
+                mState = STM32Status.Erase;
+
+                SendEraseFlash();
+
+                if (EventDownloadMesage != null)
+                {
+                    EventDownloadMesage("Erasing flash");
+                }
+
                 ReadSerial();
-                Thread.Sleep(20);
-            }
-            mTimer.Stop();
-
-            // Checked as not Idel instead of Error, so any unexpected state also counts as a
-            // failed erase.
-            if (mState != STM32Status.Idel)
-            {
-                if (ErrorMesChanged != null)
-                {
-                    ErrorMesChanged("Erase flash fail");
-                }
-                CloseSerialPort();
-                return false;
-            }
-
-            if (EventDownloadMesage != null)
-            {
-                EventDownloadMesage("Downloading");
-            }
-
-            Application.Instance.RunIteration();
-            Thread.Sleep(100);
-
-            // Rounds up to whole pages; 1300 bytes gives 2 full pages plus 1, so 3 pages.
-            int totalPackets = (int)(length / PAGE_SIZE) + (length % PAGE_SIZE > 0 ? 1 : 0);
-            int currentPacket = 0;
-
-            // The begin command carries the page count, not the byte length.
-            SendBeginFlash(totalPackets);
-
-            Application.Instance.RunIteration();
-            Thread.Sleep(200);
-
-            // Pages go out raw, without the two start bytes; each must be acknowledged before the
-            // next one is sent.
-            while (currentPacket < totalPackets && mState != STM32Status.Error)
-            {
-                byte[] packet = new byte[PAGE_SIZE];
-
-                // The last page holds only the bytes left; with 1300 bytes the third page carries
-                // 276 of them.
-                long currentLen = length - (currentPacket * PAGE_SIZE) < PAGE_SIZE ? (length - (currentPacket * PAGE_SIZE)) : PAGE_SIZE;
-                Buffer.BlockCopy(buffer, currentPacket * PAGE_SIZE, packet, 0, (int)currentLen);
-                // The tail of a short page is padded with 0xFF, the value of erased flash, so
-                // unused bytes stay blank.
-                for (int i = (int)currentLen; i < 512; i++)
-                {
-                    packet[i] = 0xff;
-                }
-
-                mState = STM32Status.Flash;
-                mSerial.Write(packet, 0, PAGE_SIZE);
-
+                Thread.Sleep(100);
 
                 mTimer.Start();
-                // The 04 FF acknowledgement sets Idel and ends this wait; an error reply or the
-                // timeout sets Error.
-                while (mState == STM32Status.Flash)
+                while (mState == STM32Status.Erase)
                 {
                     Application.Instance.RunIteration();
                     ReadSerial();
                     Thread.Sleep(20);
                 }
                 mTimer.Stop();
+
+                // Checked as not Idel instead of Error, so any unexpected state also counts as a
+                // failed erase.
+                if (mState != STM32Status.Idel)
+                {
+                    if (ErrorMesChanged != null)
+                    {
+                        ErrorMesChanged("Erase flash fail");
+                    }
+                    CloseSerialPort();
+                    return false;
+                }
+
+                if (EventDownloadMesage != null)
+                {
+                    EventDownloadMesage("Downloading");
+                }
+
+                Application.Instance.RunIteration();
+                Thread.Sleep(100);
+
+                // Rounds up to whole pages; 1300 bytes gives 2 full pages plus 1, so 3 pages.
+                int totalPackets = (int)(length / PAGE_SIZE) + (length % PAGE_SIZE > 0 ? 1 : 0);
+                int currentPacket = 0;
+
+                // The begin command carries the page count, not the byte length.
+                SendBeginFlash(totalPackets);
+
+                Application.Instance.RunIteration();
+                Thread.Sleep(200);
+
+                // Pages go out raw, without the two start bytes; each must be acknowledged before the
+                // next one is sent.
+                while (currentPacket < totalPackets && mState != STM32Status.Error)
+                {
+                    byte[] packet = new byte[PAGE_SIZE];
+
+                    // The last page holds only the bytes left; with 1300 bytes the third page carries
+                    // 276 of them.
+                    long currentLen = length - (currentPacket * PAGE_SIZE) < PAGE_SIZE ? (length - (currentPacket * PAGE_SIZE)) : PAGE_SIZE;
+                    Buffer.BlockCopy(buffer, currentPacket * PAGE_SIZE, packet, 0, (int)currentLen);
+                    // The tail of a short page is padded with 0xFF, the value of erased flash, so
+                    // unused bytes stay blank.
+                    for (int i = (int)currentLen; i < 512; i++)
+                    {
+                        packet[i] = 0xff;
+                    }
+
+                    mState = STM32Status.Flash;
+                    mSerial.Write(packet, 0, PAGE_SIZE);
+
+
+                    mTimer.Start();
+                    // The 04 FF acknowledgement sets Idel and ends this wait; an error reply or the
+                    // timeout sets Error.
+                    while (mState == STM32Status.Flash)
+                    {
+                        Application.Instance.RunIteration();
+                        ReadSerial();
+                        Thread.Sleep(20);
+                    }
+                    mTimer.Stop();
+
+                    if (mState != STM32Status.Idel)
+                    {
+                        if (ErrorMesChanged != null)
+                        {
+                            ErrorMesChanged("Flashing fail");
+                        }
+                        CloseSerialPort();
+                        return false;
+                    }
+
+                    Thread.Sleep(50);
+                    currentPacket++;
+                    // With 3 pages, progress reads 33, 66 and then 100 percent.
+                    int progressUpdate = (int)(100.0 * currentPacket / totalPackets);
+                    if (DownloadProgressChanged != null)
+                    {
+                        DownloadProgressChanged("Downloading" + string.Format("... {0}%", progressUpdate), progressUpdate);
+                    }
+                    Application.Instance.RunIteration();
+                
+                }
 
                 if (mState != STM32Status.Idel)
                 {
@@ -342,52 +366,43 @@ namespace SerialConnection
                     return false;
                 }
 
-                Thread.Sleep(50);
-                currentPacket++;
-                // With 3 pages, progress reads 33, 66 and then 100 percent.
-                int progressUpdate = (int)(100.0 * currentPacket / totalPackets);
-                if (DownloadProgressChanged != null)
-                {
-                    DownloadProgressChanged("Downloading" + string.Format("... {0}%", progressUpdate), progressUpdate);
-                }
                 Application.Instance.RunIteration();
-                
-            }
+                Thread.Sleep(100);
 
-            if (mState != STM32Status.Idel)
+                // The run command goes out twice, 100 ms apart, since no reply is awaited and a single
+                // lost frame would leave the board in its bootloader.
+                RunFirmware();
+
+                Application.Instance.RunIteration();
+                Thread.Sleep(100);
+
+                RunFirmware();
+
+                Application.Instance.RunIteration();
+                Thread.Sleep(100);
+
+                if (!CloseSerialPort())
+                {
+                    if (ErrorMesChanged != null)
+                    {
+                        ErrorMesChanged("Can't close port " + port);
+                    }
+                    return false;
+                }
+                return true;
+            }
+            catch (Exception ex)
             {
+                // A write or read that fails midway, as when the board is unplugged, still stops
+                // the timer and closes the port, so the next download can open it.
+                mTimer.Stop();
                 if (ErrorMesChanged != null)
                 {
-                    ErrorMesChanged("Flashing fail");
+                    ErrorMesChanged("Download fail" + string.Format(".{0}", ex.Message));
                 }
                 CloseSerialPort();
                 return false;
             }
-
-            Application.Instance.RunIteration();
-            Thread.Sleep(100);
-
-            // The run command goes out twice, 100 ms apart, since no reply is awaited and a single
-            // lost frame would leave the board in its bootloader.
-            RunFirmware();
-
-            Application.Instance.RunIteration();
-            Thread.Sleep(100);
-
-            RunFirmware();
-
-            Application.Instance.RunIteration();
-            Thread.Sleep(100);
-
-            if (!CloseSerialPort())
-            {
-                if (ErrorMesChanged != null)
-                {
-                    ErrorMesChanged("Can't close port " + port);
-                }
-                return false;
-            }
-            return true;
         }
 
         private void Reset()
@@ -455,27 +470,36 @@ namespace SerialConnection
         private void ReadSerial()
         {
             mut.WaitOne();
-            mBytesToRead = mSerial.BytesToRead;
-            if (mBytesToRead > 0)
+            try
             {
-                mBuffer = new byte[mBytesToRead];
-                mSerial.Read(mBuffer, 0, mBytesToRead);
-
-                for (int i = 0; i < mBytesToRead; i++)
+                mBytesToRead = mSerial.BytesToRead;
+                if (mBytesToRead > 0)
                 {
-                    inPacket.Receiver(mBuffer[i]);
+                    mBuffer = new byte[mBytesToRead];
+                    mSerial.Read(mBuffer, 0, mBytesToRead);
+
+                    for (int i = 0; i < mBytesToRead; i++)
+                    {
+                        inPacket.Receiver(mBuffer[i]);
+                    }
                 }
             }
-            mut.ReleaseMutex();
+            finally
+            {
+                mut.ReleaseMutex();
+            }
         }
 
         /// <summary>
         /// Runs on a thread-pool thread; its write of Error is what ends whichever poll loop is
-        /// waiting.
+        /// waiting. A tick that comes in after Stop is ignored, so it cannot fail the next phase.
         /// </summary>
         private void mTimer_Tick(object sender, EventArgs e)
         {
-            mState = STM32Status.Error;
+            if (mTimer.Enabled)
+            {
+                mState = STM32Status.Error;
+            }
         }
     }
 }

@@ -47,12 +47,15 @@ namespace SerialConnection.Tests
             });
         }
 
-        [Fact]
-        public void FlashWithEmptyPathReportsAndStartsNoDownload()
+        [Theory]
+        [InlineData("")]
+        [InlineData("/nonexistent/firmware.bin")]
+        public void FlashWithoutAFileReportsAndStartsNoDownload(string path)
         {
             UiThread.Run(() =>
             {
                 MainDialog dialog = Show(OSType.Linux);
+                Find<TextBox>(dialog)[0].Text = path;
                 Find<Button>(dialog)[2].PerformClick();
                 Application.Instance.RunIteration();
 

@@ -14,12 +14,14 @@ namespace SerialConnection
         private static readonly Stream output = Console.OpenStandardOutput();
 
         /// <summary>
-        /// The flash file is named by the first argument or by BOARD_FLASH. Run writes the pages
-        /// taken since the last erase to it, in order; erase deletes it.
+        /// The flash file is named by the first argument or by BOARD_FLASH, and holds as many pages
+        /// as the second argument gives, or any number without it. Run writes the pages taken since
+        /// the last erase to it, in order; erase deletes it.
         /// </summary>
         public static void Main(string[] args)
         {
             string flashPath = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("BOARD_FLASH");
+            int flashPages = args.Length > 1 ? int.Parse(args[1]) : int.MaxValue;
             List<byte[]> pages = new List<byte[]>();
 
             // The board has just been reset: the bootloader announces itself.
@@ -44,12 +46,21 @@ namespace SerialConnection
                 else if (cmd == 0x04)
                 {
                     // The page count, least significant byte first; the command itself has no reply.
+                    // A page past the end of the flash is refused.
                     byte[] count = Read(4);
                     int totalPages = count[0] | count[1] << 8 | count[2] << 16 | count[3] << 24;
                     for (int i = 0; i < totalPages; i++)
                     {
-                        pages.Add(Read(PAGE_SIZE));
-                        Reply(0x04, 0xFF);
+                        byte[] page = Read(PAGE_SIZE);
+                        if (pages.Count < flashPages)
+                        {
+                            pages.Add(page);
+                            Reply(0x04, 0xFF);
+                        }
+                        else
+                        {
+                            Reply(0x04, 0x00);
+                        }
                     }
                 }
                 else if (cmd == 0xF3)
