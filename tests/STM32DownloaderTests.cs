@@ -75,7 +75,8 @@ namespace SerialConnection.Tests
             using (Process line = BoardLine(port, 1))
             {
                 Assert.Contains("Flashing fail", FailedDownload(port, 2 * 512));
-                line.Kill();
+                // The line ends when the port is closed.
+                line.WaitForExit();
             }
         }
 
