@@ -314,7 +314,7 @@ namespace SerialConnection
                     Buffer.BlockCopy(buffer, currentPacket * PAGE_SIZE, packet, 0, (int)currentLen);
                     // The tail of a short page is padded with 0xFF, the value of erased flash, so
                     // unused bytes stay blank.
-                    for (int i = (int)currentLen; i < 512; i++)
+                    for (int i = (int)currentLen; i < PAGE_SIZE; i++)
                     {
                         packet[i] = 0xff;
                     }
