@@ -435,15 +435,15 @@ namespace SerialConnection
             mSerial.Write(data, 0, data.Length);
         }
 
-        private void SendBeginFlash(long filelength)
+        private void SendBeginFlash(long pageCount)
         {
             // BitConverter uses host byte order; only the low four bytes are kept, so on a
             // little-endian host the count goes out least significant byte first.
-            byte[] length = BitConverter.GetBytes(filelength);
+            byte[] count = BitConverter.GetBytes(pageCount);
 
             byte[] data = new byte[5];
             data[0] = 0x04;
-            Buffer.BlockCopy(length, 0, data, 1, length.Length < 4 ? length.Length : 4);
+            Buffer.BlockCopy(count, 0, data, 1, count.Length < 4 ? count.Length : 4);
 
             PayloadStruct pay = new PayloadStruct(data);
             byte[] buffer = pay.Buffer();
