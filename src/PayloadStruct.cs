@@ -8,8 +8,8 @@ namespace SerialConnection
     /// </summary>
     public class PayloadStruct
     {
-        static byte StartCode1 = 0xEB;
-        static byte StartCode2 = 0xA5;
+        static byte StartCode1 = Packet.START_BYTE1;
+        static byte StartCode2 = Packet.START_BYTE2;
 
         private byte mCmd;
         private byte[] buffer;
